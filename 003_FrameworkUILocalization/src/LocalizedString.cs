@@ -1,5 +1,3 @@
-using Framework.UI.Localization.Properties;
-
 namespace Framework.UI.Localization
 {
 	public class LocalizedString
