@@ -803,6 +803,7 @@ namespace Application_Network_TestPatterns
             {
                 Marshal.FreeHGlobal(bufferPtr);
             }
+            Marshal.FreeHGlobal(audioBufferPtr);
             NDIlib.send_destroy(sendInstancePtr);
             NDIlib.destroy();
             Settings.Default.Save();
