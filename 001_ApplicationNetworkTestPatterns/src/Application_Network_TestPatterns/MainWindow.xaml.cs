@@ -583,9 +583,10 @@ namespace Application_Network_TestPatterns
                                     msOut.Write(buffer, 0, bytesRead);
                                 }
                             } while (bytesRead > 0);
+                            buffer = msOut.ToArray();
                         }
 
-                        Marshal.Copy(buffer, 0, bufferPtr, buffer.Length);
+                        Marshal.Copy(buffer, 0, bufferPtr, bufferSize);
                         SendMessage();
                     }
                 }
