@@ -36,8 +36,11 @@ namespace Application_Network_TestPatterns
 
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
+            if (msg != WM_NCHITTEST)
+                return IntPtr.Zero;
+
             var window = Window.GetWindow(this);
-            if (msg != WM_NCHITTEST || window == null || window.WindowState != WindowState.Normal)
+            if (window == null || window.WindowState != WindowState.Normal)
                 return IntPtr.Zero;
 
             // lParam holds the pointer's screen position, x in the low word and y in the high one.
