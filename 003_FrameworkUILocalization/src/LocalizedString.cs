@@ -51,8 +51,8 @@ namespace Framework.UI.Localization
 			if (possibleKey.Trim().StartsWith("{") && possibleKey.Trim().EndsWith("}"))
 			{
 				// Every brace is removed, not just the outer pair, so "{a{b}" looks up "ab".
-				// Surrounding whitespace stays in the key, because only the check trims.
-				returnValue = GetStringResource(possibleKey.Replace("{","").Replace("}",""));
+				// Surrounding whitespace is trimmed from the key, as it is for the check.
+				returnValue = GetStringResource(possibleKey.Trim().Replace("{","").Replace("}",""));
 			}
 
 			return returnValue;

@@ -58,7 +58,8 @@ namespace Application_Network_TestPatterns
         {
             // Named events act as up to eight instance slots. createdNew is true only for the
             // first process to create a name. The handle is kept in a field so the slot stays held
-            // until this process exits.
+            // until this process exits; a handle to a slot that another process holds is closed at
+            // once, so that slot frees when its owner exits.
             for (var i = 1; i < 9; i++)
             {
                 var name = string.Format("NDITestPatternsInstance{0}", i);
@@ -71,6 +72,7 @@ namespace Application_Network_TestPatterns
                         instance = i;
                         break;
                     }
+                    uniqueHandle.Dispose();
                 }
                 catch
                 {
@@ -641,7 +643,7 @@ namespace Application_Network_TestPatterns
                 pngName = Path.ChangeExtension(pngName, ".png");
                 try
                 {
-                    var image = (System.Drawing.Bitmap)Image.FromFile(yuvFilePath, true);
+                    using var image = (System.Drawing.Bitmap)Image.FromFile(yuvFilePath, true);
                     if (image == null)
                     {
                         MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(yuvFilePath)), WindowName);
@@ -650,7 +652,7 @@ namespace Application_Network_TestPatterns
 
                     // Converting to 32bpp ARGB makes the import always a four-channel image that
                     // GDI+ can save as PNG with its alpha.
-                    var pngImage = image.Clone(new System.Drawing.Rectangle(0, 0, image.Width, image.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+                    using var pngImage = image.Clone(new System.Drawing.Rectangle(0, 0, image.Width, image.Height), System.Drawing.Imaging.PixelFormat.Format32bppArgb);
 
                     if (File.Exists(pngName))
                     {
