@@ -17,7 +17,7 @@ public class SafeContextMenu : ContextMenu
     {
         if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
         {
-            Opened += SafeContextMenuLoaded;
+            Opened += SafeContextMenuOpened;
         }
     }
 
@@ -26,7 +26,7 @@ public class SafeContextMenu : ContextMenu
         DefaultStyleKeyProperty.OverrideMetadata(typeof(SafeContextMenu), new FrameworkPropertyMetadata(typeof(SafeContextMenu)));
     }
 
-    private void SafeContextMenuLoaded(object sender, RoutedEventArgs e)
+    private void SafeContextMenuOpened(object sender, RoutedEventArgs e)
     {
         {
             Visual? visual = sender as ContextMenu;
@@ -58,6 +58,6 @@ public class SafeContextMenu : ContextMenu
         }
         // Detached after the first Opened, whether or not a popup was found, so the reopen does
         // not repeat the workaround.
-        Opened -= SafeContextMenuLoaded;
+        Opened -= SafeContextMenuOpened;
     }
 }

@@ -16,7 +16,7 @@ public class SafeToolTip : ToolTip
     {
         if (!System.ComponentModel.DesignerProperties.GetIsInDesignMode(this))
         {
-            Opened += SafeToolTipLoaded;
+            Opened += SafeToolTipOpened;
         }
     }
 
@@ -25,7 +25,7 @@ public class SafeToolTip : ToolTip
         DefaultStyleKeyProperty.OverrideMetadata(typeof(SafeToolTip), new FrameworkPropertyMetadata(typeof(SafeToolTip)));
     }
 
-    private void SafeToolTipLoaded(object sender, RoutedEventArgs e)
+    private void SafeToolTipOpened(object sender, RoutedEventArgs e)
     {
         {
             Visual? visual = sender as ToolTip;
@@ -55,7 +55,7 @@ public class SafeToolTip : ToolTip
                 e.Handled = true;
                 (sender as ToolTip)!.IsOpen = false;
 
-                void method() {
+                void Reopen() {
                     // Reopens only if the pointer is still over the target, so a tooltip whose
                     // trigger was left stays closed.
                     if (popup.PlacementTarget is not null && popup.PlacementTarget.IsMouseOver == true)
@@ -66,16 +66,16 @@ public class SafeToolTip : ToolTip
                 // ApplicationIdle defers the reopen until pending dispatcher work has run.
                 if (Dispatcher.CheckAccess())
                 {
-                    Dispatcher.BeginInvoke((Action)method, DispatcherPriority.ApplicationIdle);
+                    Dispatcher.BeginInvoke((Action)Reopen, DispatcherPriority.ApplicationIdle);
                 }
                 else
                 {
-                    Application.Current.Dispatcher.BeginInvoke((Action)method, DispatcherPriority.ApplicationIdle);
+                    Application.Current.Dispatcher.BeginInvoke((Action)Reopen, DispatcherPriority.ApplicationIdle);
                 }
             }
         }
         // Always detaches, even when no popup was found, so the reopen does not rerun this
         // handler.
-        Opened -= SafeToolTipLoaded;
+        Opened -= SafeToolTipOpened;
     }
 }
