@@ -444,16 +444,15 @@ namespace Application_Network_TestPatterns
 
             var cfgVolume =  Math.Max(0, Math.Min(Volumes.Length - 1, (int)Settings.Default["Volume"]));
             var amplitude = Volumes[cfgVolume];
-            var sampleRate = (double)audioSampleRate / 1000;
+            var samplesPerMillisecond = (double)audioSampleRate / 1000;
 
             var buffer = new float[audioNumSamples];
-            var j = 0;
             for (var i = 0; i < audioNumSamples; i++)
             {
                 // x is time in milliseconds (sample index / 48), so sin(2πx) completes one cycle
                 // per millisecond, giving 1 kHz. The 4800 samples hold exactly 100 whole cycles,
                 // so the buffer repeats with no click at the seam.
-                var x = (double) j++/sampleRate;
+                var x = i/samplesPerMillisecond;
                 buffer[i] = (float)(Math.Sin(2*Math.PI*x)*amplitude);
             }
 
@@ -526,7 +525,7 @@ namespace Application_Network_TestPatterns
                 var fourCC = alpha ? NDIlib.FourCC_type_e.FourCC_type_UYVA : NDIlib.FourCC_type_e.FourCC_type_UYVY;
                 // Square pixels unless the frame is 720 wide with 480 to 576 lines. Those
                 // standard-definition sizes are shown as 4:3.
-                var pixelAspect = (float)xres / (float)yres;
+                var pixelAspect = (float)xres / yres;
                 if (xres == 720 && yres < 577 && yres > 479)
                 {
                     pixelAspect = 4.0f / 3.0f;
@@ -636,17 +635,17 @@ namespace Application_Network_TestPatterns
                 Settings.Default["LastImportDir"] = Path.GetDirectoryName(openFileDialog.FileName);
                 Settings.Default.Save();
 
-                var yuvFilePath = openFileDialog.FileName;
+                var imageFilePath = openFileDialog.FileName;
                 // The PNG is named after the source file, so "a.jpg" and "a.png" both become
                 // "a.png" and lead to the overwrite prompt.
-                var pngName = Path.Combine(userPatternsDir, Path.GetFileName(yuvFilePath));
+                var pngName = Path.Combine(userPatternsDir, Path.GetFileName(imageFilePath));
                 pngName = Path.ChangeExtension(pngName, ".png");
                 try
                 {
-                    using var image = (System.Drawing.Bitmap)Image.FromFile(yuvFilePath, true);
+                    using var image = (System.Drawing.Bitmap)Image.FromFile(imageFilePath, true);
                     if (image == null)
                     {
-                        MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(yuvFilePath)), WindowName);
+                        MessageBox.Show(string.Format("Failed to load {0}", Path.GetFileName(imageFilePath)), WindowName);
                         return;
                     }
 
@@ -665,7 +664,7 @@ namespace Application_Network_TestPatterns
                 }
                 catch
                 {
-                    MessageBox.Show(string.Format("Failed to import {0}", Path.GetFileName(yuvFilePath)), WindowName);
+                    MessageBox.Show(string.Format("Failed to import {0}", Path.GetFileName(imageFilePath)), WindowName);
                     return;                    
                 }
 
@@ -677,10 +676,10 @@ namespace Application_Network_TestPatterns
                     {
                         if (cur.YuvResource == pngName)
                         {
-                            var indext = TestPatterns.IndexOf(cur);
-                            if (PatternListBox.SelectedIndex == indext)
+                            var index = TestPatterns.IndexOf(cur);
+                            if (PatternListBox.SelectedIndex == index)
                             {
-                                PatternListBox.SelectedIndex = indext - 1;
+                                PatternListBox.SelectedIndex = index - 1;
                             }
                             TestPatterns.Remove(cur);
                             break;
@@ -721,12 +720,12 @@ namespace Application_Network_TestPatterns
 
                 if (CreateMessage(xres, yres, alpha: true))
                 {
-                    var stride2 = xres*2;
-                    var offset = yres*stride2;
+                    var uyvyStride = xres*2;
+                    var offset = yres*uyvyStride;
                     // The alpha plane starts right after the UYVY plane, at yres * xres * 2 bytes,
                     // which matches the layout CreateMessage allocated.
                     var alphaBuf = bufferPtr + offset;
-                    ColorConversion.BGRA.UYVY_A(scan0, stride, bufferPtr, stride2, alphaBuf, xres, xres, yres, FormatConversion.eYcbcrColorSpace.eYCC_709);
+                    ColorConversion.BGRA.UYVY_A(scan0, stride, bufferPtr, uyvyStride, alphaBuf, xres, xres, yres, FormatConversion.eYcbcrColorSpace.eYCC_709);
 
                     SendMessage();
                 }
